@@ -16,7 +16,7 @@ namespace GALBEREX
     public class WebGalbeRex : UserControl, IObjecdSafety
     {
         private const string _IID_IDispatch = "{00020400-0000-0000-C000-000000000046}";
-        private const string _IID_IDispatchEx = "{a6ef9860-c720-11d0-9337-00a0c90dcaa9}";
+        private const string _IID_IDispatchEx = "{A6EF9860-C720-11D0-9337-00A0C90DCAA9}";
         private const string _IID_IPersistStorage = "{0000010A-0000-0000-C000-000000000046}";
         private const string _IID_IPersistStream = "{00000109-0000-0000-C000-000000000046}";
         private const string _IID_IPersistPropertyBag = "{37D84F60-42CB-11CE-8135-00AA004BB851}";
@@ -167,7 +167,7 @@ namespace GALBEREX
             // 初始化返回值
             int retVal = E_FAIL;
 
-            string iid_name = riid.ToString("B");
+            string iid_name = riid.ToString("B").ToUpperInvariant();
 
             pdwSupportedOptions = INTERFACESAFE_FOR_UNTRUSTED_CALLER | INTERFACESAFE_FOR_UNTRUSTED_DATA;
 
@@ -204,7 +204,7 @@ namespace GALBEREX
             // 初始化返回值
             int retVal = E_FAIL;
 
-            string iid_name = riid.ToString("B");
+            string iid_name = riid.ToString("B").ToUpperInvariant();
 
             //判断接口
             switch (iid_name)
