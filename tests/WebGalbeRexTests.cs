@@ -4,7 +4,6 @@ using System.Net.NetworkInformation;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
-using GALBEREX;
 using Xunit;
 
 namespace GALBEREX.Tests
