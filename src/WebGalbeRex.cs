@@ -85,23 +85,26 @@ namespace GALBEREX
             string result = "Error";
 
             //创建一个ManagementClass对象，并通过指定“Win32_NetworkAdapterConfiguration”for ManagementClass来获取网络属性
-            ManagementClass MC = new ManagementClass("Win32_NetworkAdapterConfiguration");
-
+            using (ManagementClass MC = new ManagementClass("Win32_NetworkAdapterConfiguration"))
             //创建ManagementObjectCollection对象，通过GetInstances可以获取"Win32_NetworkAdapterConfiguration"的实例集合
-            ManagementObjectCollection MOC = MC.GetInstances();
-
-            //遍历ManagementBaseObject得到指定ip的MAC
-            foreach (ManagementObject MO in MOC)
+            using (ManagementObjectCollection MOC = MC.GetInstances())
             {
-                if (MO["IPEnabled"].ToString() == "True")
+                //遍历ManagementBaseObject得到指定ip的MAC
+                foreach (ManagementObject MO in MOC)
                 {
-                    String[] addresses = (String[])(MO.Properties["IpAddress"].Value);
-                    foreach (String address in addresses)
+                    using (MO)
                     {
-                        if (address == ipAddress)
+                        if (MO["IPEnabled"].ToString() == "True")
                         {
-                            result = MO["MacAddress"].ToString();
-                            break;
+                            String[] addresses = (String[])(MO.Properties["IpAddress"].Value);
+                            foreach (String address in addresses)
+                            {
+                                if (address == ipAddress)
+                                {
+                                    result = MO["MacAddress"].ToString();
+                                    break;
+                                }
+                            }
                         }
                     }
                 }

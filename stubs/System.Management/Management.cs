@@ -1,6 +1,6 @@
 // Stand-in for WMI (System.Management), which Mono does not implement: only the members that
 // src/WebGalbeRex.cs calls. Win32_NetworkAdapterConfiguration is answered from this machine's
-// network interfaces; any other class throws.
+// network interfaces; any other class throws. Dispose has nothing to release: no COM objects are held.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -9,7 +9,7 @@ using System.Net.NetworkInformation;
 
 namespace System.Management
 {
-    public class ManagementClass
+    public class ManagementClass : IDisposable
     {
         private readonly string path;
 
@@ -40,9 +40,13 @@ namespace System.Management
             }
             return new ManagementObjectCollection(adapters);
         }
+
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private readonly List<ManagementObject> objects;
 
@@ -55,15 +59,23 @@ namespace System.Management
         {
             return objects.GetEnumerator();
         }
+
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementObject
+    public class ManagementObject : IDisposable
     {
         public PropertyDataCollection Properties { get; } = new PropertyDataCollection();
 
         public object this[string propertyName]
         {
             get { return Properties[propertyName].Value; }
+        }
+
+        public void Dispose()
+        {
         }
     }
 
