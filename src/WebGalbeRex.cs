@@ -13,7 +13,7 @@ using System.Management;
 namespace GALBEREX
 {
     [Guid("59790939-BECB-45C5-9D42-6F84E82DA49C")]
-    public class WebGalbeRex : UserControl, IObjecdSafety
+    public class WebGalbeRex : UserControl, IObjectSafety
     {
         private const string _IID_IDispatch = "{00020400-0000-0000-C000-000000000046}";
         private const string _IID_IDispatchEx = "{A6EF9860-C720-11D0-9337-00A0C90DCAA9}";
@@ -153,7 +153,7 @@ namespace GALBEREX
             this.ResumeLayout(false);
         }
 
-        #region IObjecdSafety 成员
+        #region IObjectSafety 成员
 
         public void GetInterfacceSafyOptions(int riid,out int pdwSupportedOptions,out int pdwEnabledOptions)
         {
@@ -241,7 +241,7 @@ namespace GALBEREX
     /// </summary>
     [ComImport, GuidAttribute("CB5BDC81-93C1-11CF-8F20-00805F2CD064"),
     InterfaceTypeAttribute(ComInterfaceType.InterfaceIsIUnknown)]
-    interface IObjecdSafety
+    interface IObjectSafety
     {
         /// <summary>
         /// 获取接口支持IObjectSafety的安全选项。
