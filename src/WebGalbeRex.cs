@@ -155,7 +155,7 @@ namespace GALBEREX
 
         #region IObjectSafety 成员
 
-        public void GetInterfacceSafyOptions(int riid,out int pdwSupportedOptions,out int pdwEnabledOptions)
+        public void GetInterfaceSafetyOptions(int riid,out int pdwSupportedOptions,out int pdwEnabledOptions)
         {
             pdwSupportedOptions = INTERFACESAFE_FOR_UNTRUSTED_CALLER;
             pdwEnabledOptions = INTERFACESAFE_FOR_UNTRUSTED_DATA;
