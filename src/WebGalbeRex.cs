@@ -59,15 +59,15 @@ namespace GALBEREX
         {
             string hostName = Dns.GetHostName();
             string ip = "";
-            IPHostEntry iPHostEntry = Dns.GetHostEntry(hostName);
-            for (int i = 0; i < iPHostEntry.AddressList.Length; i++)
+            IPHostEntry hostEntry = Dns.GetHostEntry(hostName);
+            for (int i = 0; i < hostEntry.AddressList.Length; i++)
             {
 
                 //IPv4Address
-                if (!iPHostEntry.AddressList[i].IsIPv6LinkLocal && iPHostEntry.AddressList[i].AddressFamily.ToString() == "InterNetwork")
+                if (!hostEntry.AddressList[i].IsIPv6LinkLocal && hostEntry.AddressList[i].AddressFamily.ToString() == "InterNetwork")
                 {
 
-                    ip = iPHostEntry.AddressList[i].ToString();
+                    ip = hostEntry.AddressList[i].ToString();
 
                 }
 
